@@ -4,6 +4,7 @@ using AxMSScriptControl;
 
 static class Example
 {
+	[STAThread]
 	static void Main(string[] arguments)
 	{
 		AxScriptControl control = new AxScriptControl();

@@ -10,6 +10,7 @@ static class Tests
 
 	static int passed, failed, errors, timeouts;
 
+	[STAThread]
 	static void Main()
 	{
 		form.Controls.Add(control);
