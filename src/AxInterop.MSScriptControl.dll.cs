@@ -351,14 +351,12 @@ namespace AxMSScriptControl
 
 		public virtual void Error()
 		{
-			EventArgs e = new EventArgs();
-			parent.RaiseOnErrorEvent(parent, e);
+			parent.RaiseOnErrorEvent(parent, new EventArgs());
 		}
 
 		public virtual void Timeout()
 		{
-			EventArgs e = new EventArgs();
-			parent.RaiseOnTimeoutEvent(parent, e);
+			parent.RaiseOnTimeoutEvent(parent, new EventArgs());
 		}
 	}
 }
